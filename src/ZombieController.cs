@@ -381,7 +381,7 @@ public class ZombieController : MonoBehaviour
         if (!boss)
         {
             gController.countOfZombies--;
-            if (gController.levelController.gameType == LevelType.kill && !gController.bossSpawn)
+            if (gController.levelController.gameType == LevelGenerator.Type.KillAll && !gController.bossSpawn)
                 gController.UpdateMission();
         }
 
@@ -462,7 +462,7 @@ public class ZombieController : MonoBehaviour
             if (!boss)
             {
                 gController.countOfZombies--;
-                if (gController.levelController.gameType == LevelType.kill && !gController.bossSpawn)
+                if (gController.levelController.gameType == LevelGenerator.Type.KillAll && !gController.bossSpawn)
                     gController.UpdateMission();
                 if (type == zombieType.bomb)
                 {
@@ -754,7 +754,7 @@ public class ZombieController : MonoBehaviour
         // The kill was already subtracted when hp hit zero, so a resurrection adds it back and
         // refreshes the kill mission.
         gController.countOfZombies++;
-        if (gController.levelController.gameType == LevelType.kill)
+        if (gController.levelController.gameType == LevelGenerator.Type.KillAll)
             gController.UpdateMission();
         ressurector = true;
         anim.SetTrigger("Res");
