@@ -517,12 +517,12 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             if (bossSpawn)
             {
                 musicSource.Stop();
-                musicSource.PlayOneShot(music[0]);
+                musicSource.PlayOneShot(music[1]);
             }
             else
             {
                 musicSource.Stop();
-                musicSource.PlayOneShot(music[1]);
+                musicSource.PlayOneShot(music[0]);
             }
         }
     }
