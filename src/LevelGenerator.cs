@@ -130,9 +130,9 @@ public class LevelGenerator : MonoBehaviour {
 				PlayerPrefs.SetInt ("Weater", PlayerPrefs.GetInt ("Weater", 7) - 1);
 
 				// Picks a random mission type until it differs from the previous level's stored
-				// type. The stored index is written only inside the loop. If the first pick
-				// already differs, as it does whenever gameType still holds the KillAll default
-				// and the previous level was not KillAll, no "gt_l_" key is saved for this level.
+				// type. The index of the type kept is saved for this level, also when the KillAll
+				// default already differs and the loop never runs, so a replay rebuilds the layout.
+				PlayerPrefs.SetInt ("gt_l_" + level, System.Array.IndexOf (typeContainer, gameType));
 				while (gameType == (typeContainer [PlayerPrefs.GetInt ("gt_l_" + (level-1))])) {
 					int rType = Random.Range (0, typeContainer.Length);
 					gameType = typeContainer [rType];
