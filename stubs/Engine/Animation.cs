@@ -129,13 +129,21 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public float stoppingDistance;
         public bool isStopped;
-        public Vector3 destination { get; set; }
+        bool hasPath;
+        Vector3 target;
+
+        /// <summary>Until a destination is set the agent stands where it is.</summary>
+        public Vector3 destination
+        {
+            get => hasPath ? target : transform.position;
+            set { target = value; hasPath = true; }
+        }
 
         /// <summary>Walks straight in x-z toward the destination, facing its way, and halts within
         /// stoppingDistance.</summary>
         internal void Advance(float dt)
         {
-            if (isStopped || dt <= 0) return;
+            if (!hasPath || isStopped || dt <= 0) return;
             Vector3 p = transform.position;
             Vector3 d = new Vector3(destination.x - p.x, 0, destination.z - p.z);
             float distance = d.magnitude;

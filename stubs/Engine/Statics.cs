@@ -80,6 +80,7 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
+        public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => values = new Dictionary<string, object>();
 
         public static void Save() => System.IO.File.WriteAllLines(File, Values.Select(p => p.Value is int i
