@@ -32,10 +32,13 @@ namespace Game.Tests
             Application.platform = RuntimePlatform.Android;
             Store.approvePurchases = false;
             Store.ClearReceipts();
-            // A new launch: the store connection kept in Purchaser's statics is gone.
-            typeof(Purchaser).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NewLaunch();
             Scenes.Register();
         }
+
+        /// <summary>A new launch of the app: the store connection kept in Purchaser's statics is gone.</summary>
+        protected static void NewLaunch() =>
+            typeof(Purchaser).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
         public void Dispose()
         {
@@ -80,12 +83,34 @@ namespace Game.Tests
 
         protected static ZombieController[] Zombies => Gc.zombies.Select(z => z.GetComponent<ZombieController>()).ToArray();
 
-        /// <summary>Every active object of the scene with this name.</summary>
-        protected static GameObject[] Named(string name) =>
-            SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(Below).Where(g => g.name == name && g.activeInHierarchy).ToArray();
+        /// <summary>Every object of the scene with this name (by default only active ones).</summary>
+        protected static GameObject[] Named(string name, bool active = true) =>
+            SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(Below).Where(g => g.name == name && (g.activeInHierarchy || !active)).ToArray();
 
         static System.Collections.Generic.IEnumerable<GameObject> Below(GameObject g) =>
             new[] { g }.Concat(Enumerable.Range(0, g.transform.childCount).SelectMany(i => Below(g.transform.GetChild(i).gameObject)));
+
+        /// <summary>A clone of one of the scene's templates, made as the game makes its clones.</summary>
+        protected static GameObject Spawn(string template, Vector3 at)
+        {
+            var t = Named("Templates", false)[0].transform;
+            for (int i = 0; i < t.childCount; i++)
+                if (t.GetChild(i).name == template) return UnityEngine.Object.Instantiate(t.GetChild(i).gameObject, at, Quaternion.identity);
+            throw new ArgumentException(template);
+        }
+
+        /// <summary>Holds the joystick toward a point until the player stands on it.</summary>
+        protected static void WalkTo(Vector3 target)
+        {
+            Until(() =>
+            {
+                var d = target - Gc.player.transform.position;
+                d.y = 0;
+                if (d.magnitude < 0.2f) Commands.Joy(0, 0);
+                else Commands.Joy(d.x / d.magnitude, d.z / d.magnitude);
+                return d.magnitude < 0.2f;
+            }, 10);
+        }
 
         /// <summary>A saved weapon: its id and (upgrade index, value) pairs.</summary>
         protected static void SaveWeapon(int id, params (Upgrade.Type type, float value)[] upgrades)
