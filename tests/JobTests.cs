@@ -206,6 +206,7 @@ namespace Game.Tests
             Run("tap Close", "wait 1.1");
             Assert.Contains(" volume 0.5", Look());
             Assert.Equal(1, Time.timeScale);
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("Volume"));
             Assert.Equal(2, PlayerPrefs.GetFloat("Reload"));
             Assert.Equal(2, Player.reloadDelay);
         }
@@ -272,7 +273,7 @@ namespace Game.Tests
             Run("joy -0.38 0.92", "wait 0.8", "joy 0 0");
             Until(() => Gc.flash.alpha > 0, 20);
             Until(() => RenderSettings.fogStartDistance == 1.5f, 8);
-            Assert.Equal(Gc.fogColors[PlayerPrefs.GetInt("fc")], RenderSettings.fogColor);
+            Until(() => RenderSettings.fogColor == Gc.fogColors[PlayerPrefs.GetInt("fc")], 5);
         }
     }
 }

@@ -280,7 +280,8 @@ namespace UnityEngine
         internal IEnumerator routine;
         internal bool stopped;
         internal object wait;
-        internal double until;
+        /// <summary>Seconds still to wait for WaitForSeconds or WaitForSecondsRealtime.</summary>
+        internal float left;
         internal int yieldFrame;
         internal bool yieldedAtEnd;
     }
