@@ -26,14 +26,12 @@ namespace UnityEngine.Purchasing
         void InitiatePurchase(Product product);
     }
 
-    public interface IStoreExtension { }
-
     public interface IExtensionProvider
     {
-        T GetExtension<T>() where T : IStoreExtension;
+        T GetExtension<T>();
     }
 
-    public interface IAppleExtensions : IStoreExtension
+    public interface IAppleExtensions
     {
         void RestoreTransactions(Action<bool> callback);
     }
@@ -116,7 +114,7 @@ namespace UnityEngine.Purchasing
             listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
         }
 
-        public T GetExtension<T>() where T : IStoreExtension => (T)(object)this;
+        public T GetExtension<T>() => (T)(object)this;
 
         /// <summary>Replays ProcessPurchase for each product with a receipt, then calls back true.</summary>
         public void RestoreTransactions(Action<bool> callback)

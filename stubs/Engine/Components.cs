@@ -66,7 +66,7 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         bool looping = true;
-        public bool isPlaying { get; private set; } = true;
+        internal bool isPlaying { get; private set; } = true;
         public MainModule main => new MainModule(this);
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;

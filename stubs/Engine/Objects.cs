@@ -44,8 +44,6 @@ namespace UnityEngine
         public int layer;
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -190,12 +188,6 @@ namespace UnityEngine
             if (routine != null) routine.stopped = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var c in Engine.routines)
-                if (c.owner == this) c.stopped = true;
-        }
-
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -232,13 +224,13 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-        public Vector3 TransformPoint(Vector3 point)
+        internal Vector3 TransformPoint(Vector3 point)
         {
             Vector3 p = localPosition + localRotation * Vector3.Scale(localScale, point);
             return parentTransform == null ? p : parentTransform.TransformPoint(p);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 point)
+        internal Vector3 InverseTransformPoint(Vector3 point)
         {
             if (parentTransform != null) point = parentTransform.InverseTransformPoint(point);
             Vector3 p = Quaternion.Inverse(localRotation) * (point - localPosition);

@@ -64,11 +64,11 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public float mass = 1;
+        internal float mass = 1;
         public bool useGravity = true;
         public bool isKinematic;
-        public Vector3 velocity;
-        public Vector3 angularVelocity;
+        internal Vector3 velocity;
+        internal Vector3 angularVelocity;
         public RigidbodyInterpolation interpolation;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -84,10 +84,10 @@ namespace UnityEngine
 
     public class Rigidbody2D : Component
     {
-        public float mass = 1;
-        public float gravityScale = 1;
-        public Vector2 velocity;
-        public float angularVelocity;
+        internal float mass = 1;
+        internal float gravityScale = 1;
+        internal Vector2 velocity;
+        internal float angularVelocity;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) =>
             velocity += (mode == ForceMode2D.Impulse ? force : force * Engine.FixedStep) / mass;

@@ -16,7 +16,7 @@ namespace UnityEngine.UI
 
     public class Slider : Behaviour
     {
-        public float minValue;
+        internal float minValue;
         public float maxValue = 1;
         float current;
         public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
