@@ -60,7 +60,7 @@ namespace Host
             Group(gc.missionText.gameObject, 1);
             gc.missionTick = Picture("missionTick", hud, 0);
             gc.weaponIcon = Picture("weaponIcon", hud);
-            gc.bulletsContainter = Ui("bullets", hud).transform;
+            gc.bulletsContainter = Ui("bulletsContainter", hud).transform;
             // As many bullet icons as the largest magazine: the machinegun's 20, a MaxAmo roll of
             // up to 10 and a watched ad's 8.
             for (int i = 0; i < 38; i++) Ui("bullet" + i, gc.bulletsContainter.gameObject, typeof(Image), typeof(CanvasGroup));
@@ -89,7 +89,7 @@ namespace Host
             Group(Label("restartLabel", gc.restartButton, "restart").gameObject, 0.3f);
             var revive = Tap("Revive", gc.restartButton, gc.Antivirus);
             Group(revive, 1);
-            gc.restartBar = Picture("reviveBar", revive);
+            gc.restartBar = Picture("restartBar", revive);
 
             gc.cratesButton = Inactive(Ui("cratesButton", canvas));
             for (int i = 0; i < 3; i++)
@@ -98,7 +98,7 @@ namespace Host
                 Tap("Crate" + i, gc.cratesButton, () => gc.OnOpenCrate(id), () => gc.crates[id].GetComponent<Animator>().SetTrigger("Open"));
             }
 
-            var loot = Panel("LootPanel", canvas, "OpenLoot");
+            var loot = Panel("loot", canvas, "OpenLoot");
             gc.loot = loot;
             gc.newWeaponIcon = Inactive(Label("newWeaponIcon", loot, "new weapon").gameObject);
             var lootGroup = Group(Ui("lootGroup", loot), 1);

@@ -207,7 +207,7 @@ namespace Host
             var box = z.GetComponent<BoxCollider>();
             box.center = new Vector3(0, 1, 0);
             box.size = new Vector3(0.8f, 2, 0.8f);
-            z.GetComponent<NavMeshAgent>().stoppingDistance = type == ZombieController.zombieType.distance ? 5 : 1.5f;
+            z.GetComponent<NavMeshAgent>().stoppingDistance = 1.5f;
             var anim = z.GetComponent<Animator>();
             anim.SetFloat("MoveSpeed", 1);
             anim.triggers.AddRange(new[] { "Res", "GetDamage" });

@@ -29,7 +29,7 @@ namespace UnityEngine
     {
         /// <summary>Android unless the host sets another.</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
+        public static void OpenURL(string url) => Debug.Log(url);
     }
 
     public static class Debug

@@ -16,10 +16,10 @@ namespace UnityEngine.UI
 
     public class Slider : Behaviour
     {
-        internal float minValue;
         public float maxValue = 1;
         float current;
-        public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
+        /// <summary>Held between 0 and maxValue.</summary>
+        public float value { get => current; set => current = Mathf.Clamp(value, 0, maxValue); }
     }
 
     public class Button : Behaviour
