@@ -31,31 +31,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWeaponIsNewOnItsMinLevelAndRollsNoUpgradeItConflictsWith()
+        public void AWeaponIsNewOnItsMinLevelAndRollsOnlyWholeCountsAndNoUpgradeItConflictsWith()
         {
             PlayerPrefs.SetInt("Level", 3);
             Load();
-            var shotgun = Rolls(30);
+            var shotgun = Rolls(40);
             Assert.Equal("Shotgun", Gc.lootWeaponIcon.sprite.name);
             Assert.True(Gc.newWeaponIcon.activeSelf);
-            Assert.NotEmpty(shotgun);
             Assert.DoesNotContain(shotgun, r => r.StartsWith("DoubleDamage"));
+            var counts = shotgun.Where(r => r.StartsWith("MaxAmo") || r.StartsWith("MaxShells")).ToList();
+            Assert.NotEmpty(counts);
+            Assert.All(counts, r => Assert.Matches(@"aqua>[1-9]\d*( bullets)?</color>", r));
             PlayerPrefs.SetInt("Level", 2);
             Load();
             var pistol = Rolls(30);
             Assert.Equal("Pistol", Gc.lootWeaponIcon.sprite.name);
             Assert.False(Gc.newWeaponIcon.activeSelf);
             Assert.DoesNotContain(pistol, r => r.StartsWith("MaxShells"));
-        }
-
-        [Fact]
-        public void MagazineAndShellUpgradesAreWholeAndAZeroIsLeftOut()
-        {
-            PlayerPrefs.SetInt("Level", 3);
-            Load();
-            var counts = Rolls(40).Where(r => r.StartsWith("MaxAmo") || r.StartsWith("MaxShells")).ToList();
-            Assert.NotEmpty(counts);
-            Assert.All(counts, r => Assert.Matches(@"aqua>[1-9]\d*( bullets)?</color>", r));
         }
 
         [Fact]
