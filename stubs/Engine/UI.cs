@@ -27,12 +27,21 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
-        /// <summary>The calls wired to the button, run in order on a click.</summary>
+        /// <summary>The calls wired to the button, run in order on a click; an exception is logged
+        /// as Unity logs it and the next call still runs.</summary>
         public class ButtonClickedEvent
         {
             readonly List<Action> calls = new List<Action>();
             public void AddListener(Action call) => calls.Add(call);
-            public void Invoke() { foreach (var call in calls.ToArray()) call(); }
+
+            public void Invoke()
+            {
+                foreach (var call in calls.ToArray())
+                {
+                    try { call(); }
+                    catch (Exception e) { Debug.Log(e); }
+                }
+            }
         }
     }
 
