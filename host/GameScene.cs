@@ -57,6 +57,8 @@ namespace Host
 
             MakeEffects();
             MakePlayer();
+            // Scripts wake in the order they are made: the camera takes its offset from the player
+            // before the level moves the player to the day's start.
             MakeCamera();
             MakeZombies();
             MakeLevel();
@@ -76,12 +78,12 @@ namespace Host
         {
             foreach (var name in new[] { "Blood", "BloodSpray", "Headshot", "Knockback", "Blast", "Stun", "Emerge", "Flash",
                 "DoubleFlash", "Nova", "AntivirusNova", "MushroomExplosion", "ZBallCloud", "Punch", "ReloadMagic", "StepCloud",
-                "BossHole", "Chest" })
+                "BossHole", "CrateBurst" })
                 Effect(name);
             effects["Slowing"] = Obj("Slowing", templates, Vector3.zero, typeof(ParticleSystem));
             gc.stun = effects["Stun"];
             gc.bossHole = effects["BossHole"];
-            gc.greenExplosion = effects["Chest"];
+            gc.greenExplosion = effects["CrateBurst"];
             gc.antivirus = Obj("Antivirus", templates, Vector3.zero, typeof(Antivirus));
             gc.antivirus.GetComponent<Antivirus>().antivirusNova = effects["AntivirusNova"];
         }
