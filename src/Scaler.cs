@@ -11,8 +11,10 @@ public class Scaler : MonoBehaviour
     /// Marks an element that OpenMenu leaves at its scale instead of growing it from zero.
     /// </summary>
     public bool bzz;
-    public float speed = 8;
-    public float overshoot = 1.2f;
+
+    // The pop goes to 1.2 and back at 8 scale units per real second.
+    private float speed = 8;
+    private float overshoot = 1.2f;
 
     private Coroutine process;
 
