@@ -21,7 +21,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && Gone(this);
         public override int GetHashCode() => id;
-        public override string ToString() => name;
 
         public static GameObject Instantiate(GameObject original) =>
             Cloner.Clone(original, null, true, original.transform.position, original.transform.rotation);
