@@ -12,11 +12,11 @@ namespace Game.Tests
     {
         static readonly Vector3 Far = new Vector3(40, 0, 40);
 
-        /// <summary>A calm day 3 (no nests), started.</summary>
-        static void Calm(params (Upgrade.Type, float)[] upgrades)
+        /// <summary>A calm day 3 (no nests), started with the given saved weapon (the pistol by default).</summary>
+        static void Calm(int weapon = 0, params (Upgrade.Type, float)[] upgrades)
         {
             SaveLayout(3, LevelGenerator.Type.KillAll);
-            SaveWeapon(upgrades.Length > 0 && upgrades[0].Item1 == Upgrade.Type.MaxShells ? 1 : 0, upgrades);
+            SaveWeapon(weapon, upgrades);
             Begin();
         }
 
@@ -51,7 +51,7 @@ namespace Game.Tests
             Run("wait 1.3");
             Assert.Equal(8, Player.currAmo);
 
-            Calm((Upgrade.Type.InstReload, 100));
+            Calm(0, (Upgrade.Type.InstReload, 100));
             Shoot();
             Assert.Equal(8, Player.currAmo);
             Assert.NotEmpty(Named("ReloadMagic(Clone)"));
@@ -60,7 +60,7 @@ namespace Game.Tests
         [Fact]
         public void TheShotgunFiresItsPelletsAndLoadsShellByShell()
         {
-            Calm((Upgrade.Type.MaxShells, 2));
+            Calm(1, (Upgrade.Type.MaxShells, 2));
             Player.currAmo = 1;
             Shoot();
             Assert.Equal(7, Named("Bullet(Clone)").Length);
@@ -182,14 +182,14 @@ namespace Game.Tests
         [Fact]
         public void TheSpitterSpitsAtThePlayerAndTheBomberBlowsUpNearIt()
         {
-            Calm((Upgrade.Type.AttackSpeed, 1));
+            Calm(0, (Upgrade.Type.AttackSpeed, 1));
             var at = Gc.player.transform.position;
             Zombie("Spitter", at + new Vector3(0, 0, 4));
             Until(() => Player.die, 5);
             Assert.NotEmpty(Named("ZBallCloud(Clone)"));
             Assert.Equal(2, Gc.player.GetComponent<Animator>().GetInteger("DeadType"));
 
-            Calm((Upgrade.Type.AttackSpeed, 1));
+            Calm(0, (Upgrade.Type.AttackSpeed, 1));
             at = Gc.player.transform.position;
             var bomber = Zombie("Bomber", at + new Vector3(0, 0, 2));
             bomber.GetDamage(Bullet(Upgrade.Type.DoubleDamage));
