@@ -55,6 +55,7 @@ public class ZombieController : MonoBehaviour
     private int footbalCounts;
     private Vector3 footbalTarget;
     private bool effectProcess;
+    private Coroutine ressurection;
 
     void Awake()
     {
@@ -371,7 +372,8 @@ public class ZombieController : MonoBehaviour
 
     public void GetKillDamage()
     {
-        StopCoroutine(Ressurection());
+        if (ressurection != null)
+            StopCoroutine(ressurection);
         if (currHp < 1)
             return;
         // Setting hp to zero first makes repeat calls return at the check above, so the zombie is
@@ -540,7 +542,7 @@ public class ZombieController : MonoBehaviour
             // zombie is counted. Otherwise the kill counts toward rage and the corpse sinks.
             if (Random.Range(0, 3) > 0 && !ressurector && gController.countOfZombies>1 && !effectProcess && !boss)
             {
-                StartCoroutine(Ressurection());
+                ressurection = StartCoroutine(Ressurection());
             }
             else
             {

@@ -160,7 +160,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKilledZombieRisesAtMostOnceAndNotWhenItWasTheLastButOne()
+        public void AKilledZombieRisesAtMostOnceAndNotWhenItWasTheLastButOneOrTheDayIsWon()
         {
             Calm();
             Gc.countOfZombies = 20;
@@ -177,6 +177,14 @@ namespace Game.Tests
             var last = Zombie("Walker", Far);
             last.GetDamage(Bullet(Upgrade.Type.DoubleDamage));
             Assert.Equal("Dead", last.name);
+
+            Calm();
+            var day = Enumerable.Range(0, 6).Select(i => Zombie("Walker", Far + new Vector3(i * 3, 0, 0))).ToArray();
+            Gc.countOfZombies = day.Length;
+            foreach (var z in day) z.GetDamage(Bullet(Upgrade.Type.DoubleDamage));
+            Assert.Equal("Great!", Gc.informationTableText.text);
+            Run("wait 4.5");
+            Assert.Equal(0, Gc.countOfZombies);
         }
 
         [Fact]
