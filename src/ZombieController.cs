@@ -351,13 +351,15 @@ public class ZombieController : MonoBehaviour
             if (Vector3.Distance(transform.position, gController.player.transform.position) <= agent.stoppingDistance + 0.3f && currHp > 0 && anim.GetBool("Attack"))
             {
                 gController.player.GetComponent<PlayerController>().GetDamage();
-                // After a successful hit, every zombie's agent is switched off, which halts all
-                // chasing. The agents must be turned back on from elsewhere, for instance through
-                // EnableAgent.
-                for (int i = 0; i < gController.zombies.Count; i++)
+                // A hit that kills the player switches off every zombie's agent, which halts all
+                // chasing until a revive. A hit that rage absorbs leaves them chasing.
+                if (gController.player.GetComponent<PlayerController>().die)
                 {
-                    gController.zombies[i].GetComponent<Animator>().SetBool("Run", false);
-                    gController.zombies[i].GetComponent<ZombieController>().agent.enabled = false;
+                    for (int i = 0; i < gController.zombies.Count; i++)
+                    {
+                        gController.zombies[i].GetComponent<Animator>().SetBool("Run", false);
+                        gController.zombies[i].GetComponent<ZombieController>().agent.enabled = false;
+                    }
                 }
             }
             anim.SetBool("Attack", false);

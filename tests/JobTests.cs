@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -146,9 +147,6 @@ namespace Game.Tests
         public void Job10_RageSpeedsTheGunAbsorbsAHitAndDrains()
         {
             SaveLayout(3, LevelGenerator.Type.KillAll);
-            PlayerPrefs.SetInt("ang_0", 1);
-            PlayerPrefs.SetInt("wal_1", 2);
-            PlayerPrefs.SetInt("wal_7", 1);
             PlayerPrefs.SetInt("Rage", 18);
             SaveWeapon(0, (Upgrade.Type.AttackSpeed, 1));
             Load();
@@ -158,8 +156,11 @@ namespace Game.Tests
             Assert.True(Gc.rage);
             var anim = Gc.player.GetComponent<Animator>();
             Assert.Equal(2, anim.GetFloat("AttackSpeed"));
-            Until(() => Named("AntivirusNova(Clone)").Length > 0, 30);
+            // A tank deflects the bullets, so its bite lands; the zombies chase on after it.
+            Spawn("Tank", Gc.player.transform.position + new Vector3(0, 0, 4));
+            Until(() => Named("AntivirusNova(Clone)").Length > 0, 10);
             Assert.False(Player.die);
+            Assert.True(Zombies[0].GetComponent<NavMeshAgent>().enabled);
             Until(() => !Gc.rage, 2);
             Assert.Equal(0.01f, anim.GetFloat("AttackSpeed"));
         }
