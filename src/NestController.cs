@@ -32,17 +32,6 @@ public class NestController : MonoBehaviour
 
         // Each level shortens the delay by 0.04 s; level 10 takes 0.4 s off.
         bornDelay -= gController.levelController.level * 0.04f;
-        if (openOnStart) StartCoroutine(BornStart());
-        else
-        {
-            StartCoroutine(BornDelay());
-            StartCoroutine(ChekPlayer());
-        }
-
-        if (box)
-        {
-            door = Instantiate(doorPrefab, doorPos.position, doorPos.rotation, transform);
-        }
 
         // Drops prefabs whose minLevel is above the current level; i-- keeps the index on the
         // element shifted into place.
@@ -53,6 +42,18 @@ public class NestController : MonoBehaviour
                 zombies.RemoveAt(i);
                 i--;
             }
+        }
+
+        if (openOnStart) StartCoroutine(BornStart());
+        else
+        {
+            StartCoroutine(BornDelay());
+            StartCoroutine(ChekPlayer());
+        }
+
+        if (box)
+        {
+            door = Instantiate(doorPrefab, doorPos.position, doorPos.rotation, transform);
         }
     }
 

@@ -83,6 +83,15 @@ namespace Game.Tests
             Run("wait 8");
             Assert.Equal(2, Gc.zombies.Count);
             Assert.Equal(0, Gc.leftBornZombies);
+
+            // A nest next to the spawn opens on its first frame, already without them.
+            PlayerPrefs.SetInt("ang_0", 1);
+            for (int i = 0; i < 8; i++)
+            {
+                Load();
+                Assert.All(Zombies, z => Assert.True(z.minLevel <= 3));
+            }
+            Assert.NotEmpty(Zombies);
         }
 
         [Fact]
