@@ -50,17 +50,24 @@ public class Scaler : MonoBehaviour
         process = StartCoroutine(ScaleTo(peak, end));
     }
 
+    /// <summary>
+    /// Gives way to other code that moves the same scale: when, after a frame, the scale is not the
+    /// one it set, it stops.
+    /// </summary>
     private IEnumerator ScaleTo(Vector3 peak, Vector3 end)
     {
-        while (transform.localScale != peak)
+        foreach (Vector3 target in new[] { peak, end })
         {
-            transform.localScale = Vector3.MoveTowards(transform.localScale, peak, Time.unscaledDeltaTime * speed);
-            yield return null;
-        }
-        while (transform.localScale != end)
-        {
-            transform.localScale = Vector3.MoveTowards(transform.localScale, end, Time.unscaledDeltaTime * speed);
-            yield return null;
+            while (transform.localScale != target)
+            {
+                Vector3 set = Vector3.MoveTowards(transform.localScale, target, Time.unscaledDeltaTime * speed);
+                transform.localScale = set;
+                yield return null;
+                if (transform.localScale != set)
+                {
+                    yield break;
+                }
+            }
         }
     }
 }
