@@ -62,7 +62,9 @@ namespace Game.Tests
         {
             Calm(1, (Upgrade.Type.MaxShells, 2));
             Player.currAmo = 1;
-            Shoot();
+            // A tank deflects the pellets and stays the target while the shells go in.
+            Zombie("Tank", Gc.player.transform.position + new Vector3(0, 0, 8));
+            Until(() => Player.currAmo == 0, 2);
             Assert.Equal(7, Named("Bullet(Clone)").Length);
             var seen = new List<int> { Player.currAmo };
             Until(() =>

@@ -73,7 +73,8 @@ namespace UnityEngine
         bool Holds(Clip c) => GetBool(c.parameter) && (c.intParameter == null || GetInteger(c.intParameter) == c.intValue);
 
         /// <summary>A clip starts when its condition holds (a clip that does not loop, only once per
-        /// turn of its parameter to true), plays to its end and loops while the condition still holds.</summary>
+        /// turn of its parameter to true) and plays to its end; a clip that loops plays while the
+        /// condition holds and stops, with no further events, as soon as it does not.</summary>
         internal void Advance(float dt)
         {
             for (int i = 0; i < clips.Count; i++)
@@ -96,6 +97,11 @@ namespace UnityEngine
                         s.playing = false;
                         continue;
                     }
+                }
+                else if (c.loop && !Holds(c))
+                {
+                    s.playing = false;
+                    continue;
                 }
                 float from = s.time, to = s.time + dt * (c.speedParameter == null ? 1 : GetFloat(c.speedParameter));
                 while (true)
