@@ -283,6 +283,8 @@ namespace Host
                 Boss("BossTank", 5, ZombieController.zombieType.tank, 20, emerge, 3),
             };
             var tank = gc.bosses[3].GetComponent<ZombieController>();
+            // Its charge ends within 0.5 of the point it runs at, so its agent halts closer than that.
+            tank.GetComponent<NavMeshAgent>().stoppingDistance = 0.3f;
             tank.footballCube = Inactive(Obj("Charge", tank.gameObject, Vector3.zero, typeof(BoxCollider)));
             tank.footballCube.tag = "ZBall";
             var charge = tank.footballCube.GetComponent<BoxCollider>();

@@ -141,6 +141,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheTankBossChargesWhereThePlayerStoodAndAfterADodgeComesOnAgain()
+        {
+            ZombieController Charging()
+            {
+                Calm();
+                var boss = Zombie("BossTank", Gc.player.transform.position + new Vector3(0, 0, 14));
+                Until(() => boss.footballCube.activeSelf, 4);
+                return boss;
+            }
+            Charging();
+            Until(() => Player.die, 1);
+
+            var tank = Charging();
+            Run("joy 1 0", "wait 0.5", "joy 0 0");
+            Until(() => !tank.footballCube.activeSelf, 1);
+            Assert.False(Player.die);
+            Until(() => !tank.rage, 3);
+            float away = Vector3.Distance(tank.transform.position, Gc.player.transform.position);
+            Run("wait 1");
+            Assert.True(Vector3.Distance(tank.transform.position, Gc.player.transform.position) < away - 1);
+        }
+
+        [Fact]
         public void TheTankBossLosesAnArmourPartEachTimeItsHpRunsOutAndDiesWithTheLast()
         {
             Calm();
