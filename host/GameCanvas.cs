@@ -114,6 +114,8 @@ namespace Host
             Tap("Compare", loot, gc.ShowCurrWeapon);
 
             var rate = Panel("RatePanel", canvas, "Rate");
+            // The rating panel is drawn over the loot panel: the loot buttons cannot be reached under it.
+            screen.clips.Find(c => c.parameter == "Rate").covers.Add(Group(loot, 1));
             Tap("RateUs", rate, gc.OnRateUs);
             Tap("RateNo", rate, gc.OnRateNo);
             Tap("RateLater", rate, gc.OnRateLater);

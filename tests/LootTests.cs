@@ -123,6 +123,7 @@ namespace Game.Tests
             Gc.ExplosionCrate();
             Run("tap Drop");
             Assert.Contains("button RateLater", Look());
+            Assert.Equal("cannot tap Grab\n", Run("tap Grab"));
             Assert.Equal(6, PlayerPrefs.GetInt("Level"));
             Assert.Equal(-1, PlayerPrefs.GetInt("w_id", -1));
             Run("tap RateNo", "wait 0.1");

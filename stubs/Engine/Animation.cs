@@ -24,6 +24,8 @@ namespace UnityEngine
             public List<(float time, string function)> events = new List<(float, string)>();
             /// <summary>Switched on when the parameter turns true and off when it turns false.</summary>
             public List<GameObject> objects = new List<GameObject>();
+            /// <summary>Blocked from raycasts while the parameter is true, as under an overlay the clip shows.</summary>
+            public List<CanvasGroup> covers = new List<CanvasGroup>();
         }
 
         class State
@@ -61,6 +63,7 @@ namespace UnityEngine
                 if (!value) StateOf(i).armed = true;
                 if (was == value) continue;
                 foreach (var g in clips[i].objects) g.SetActive(value);
+                foreach (var g in clips[i].covers) g.blocksRaycasts = !value;
             }
         }
 
