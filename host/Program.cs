@@ -84,13 +84,14 @@ namespace Host
         static IEnumerable<T> Active<T>() where T : Component =>
             All().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c != null);
 
-        /// <summary>A finger can click it: active, interactable, and no CanvasGroup on it or above
-        /// it blocks raycasts or interaction.</summary>
+        /// <summary>A finger can click it: active, interactable, with a size (no scale of 0 on it or
+        /// above it), and no CanvasGroup on it or above it blocks raycasts or interaction.</summary>
         static bool Clickable(Button b)
         {
             if (!b.gameObject.activeInHierarchy || !b.interactable) return false;
             for (var t = b.transform; t != null; t = t.parent)
             {
+                if (t.localScale.x == 0 || t.localScale.y == 0) return false;
                 var group = t.GetComponent<CanvasGroup>();
                 if (group != null && (!group.interactable || !group.blocksRaycasts)) return false;
             }

@@ -224,6 +224,7 @@ namespace Game.Tests
             Assert.Equal(Color.black, Portrait(3));
             Run("tap Card2", "wait 1");
             Assert.Equal("infected kind 2", Gc.cardDescription.text);
+            Assert.Equal("cannot tap Card3\n", Run("tap Card3"));
             Run("tap Card2", "wait 1", "tap Bosses", "wait 0.5", "tap Card9", "wait 1");
             Assert.Equal("boss kind 0", Gc.cardDescription.text);
             Assert.Equal(Color.black, Portrait(10));
