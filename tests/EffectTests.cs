@@ -27,7 +27,11 @@ namespace Game.Tests
             Assert.True(head.transform.position.y < y);
             var tank = Spawn("BossTank", new Vector3(-40, 0, 40)).GetComponent<ZombieController>();
             var part = tank.footbalParts[0];
-            while (tank.footbalParts.Contains(part)) tank.GetDamage(new Upgrade());
+            Until(() =>
+            {
+                tank.GetDamage(new Upgrade());
+                return !tank.footbalParts.Contains(part);
+            }, 2);
             Assert.False(part.GetComponent<Collider>().enabled);
             Run("wait 1.1");
             Assert.True(part.GetComponent<Collider>().enabled);

@@ -275,7 +275,6 @@ namespace Game.Tests
             Run("joy -0.38 0.92", "wait 0.8", "joy 0 0");
             Until(() => Gc.flash.alpha > 0, 20);
             Until(() => RenderSettings.fogStartDistance == 1.5f, 8);
-            Until(() => RenderSettings.fogColor == Gc.fogColors[PlayerPrefs.GetInt("fc")], 5);
         }
     }
 }

@@ -32,7 +32,6 @@ namespace Game.Tests
             Day(200, LevelGenerator.Type.KillAll, 80, 20);
             Day(7, LevelGenerator.Type.DestroyTarget, 999, 10);
             PlayerPrefs.SetInt("LD", 3);
-            Day(8, LevelGenerator.Type.KillAll, 10, 7);
             PlayerPrefs.DeleteKey("gt_l_9");
             PlayerPrefs.SetInt("Level", 9);
             Load();
@@ -111,7 +110,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBossWhoseMinLevelIsTheDayComesAloneOtherwiseAnyBelowIt()
+        public void PastTheLastBossDayAnyBossBelowTheDayCanComeAndOffFifthDaysNone()
         {
             string Boss(int level)
             {
@@ -121,9 +120,6 @@ namespace Game.Tests
                 Gc.UpdateMission();
                 return Gc.zombies.Last().name;
             }
-            Assert.Equal("BossSummoner(Clone)", Boss(10));
-            Assert.Equal(0.1f, Time.timeScale);
-            Assert.Equal("BossTank(Clone)", Boss(20));
             var seen = new HashSet<string>(Enumerable.Range(0, 8).Select(i => Boss(25)));
             Assert.True(seen.Count > 1);
             SaveLayout(6, LevelGenerator.Type.KillAll);

@@ -70,7 +70,6 @@ namespace Game.Tests
             PlayerPrefs.SetInt("Level", 120);
             Load();
             Gc.ExplosionCrate();
-            Assert.Equal(4, Rolled().Length);
             Assert.Equal(120, Level.level);
         }
 

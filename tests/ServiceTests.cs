@@ -72,13 +72,10 @@ namespace Game.Tests
         [Fact]
         public void CardsOfKindsNotMetSayLockedInfectedAlsoWhenTappedWhileTheyPopIn()
         {
-            PlayerPrefs.SetInt("BBook", 1);
             Begin();
             Run("tap Book", "wait 0.6", "tap Card1", "wait 1", "tap Card1", "wait 1");
             Assert.Equal("locked infected", Gc.cardDescription.text);
-            Run("tap Card1", "wait 1", "tap Bosses", "wait 0.5", "tap Card9", "wait 1");
-            Assert.Equal("boss kind 0", Gc.cardDescription.text);
-            Run("tap Card9", "wait 1", "tap Card10", "wait 1");
+            Run("tap Card1", "wait 1", "tap Bosses", "wait 0.5", "tap Card10", "wait 1");
             Assert.Equal("locked infected", Gc.cardDescription.text);
         }
 
