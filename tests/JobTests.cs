@@ -103,11 +103,17 @@ namespace Game.Tests
         [Fact]
         public void Job07_AZombieReachesThePlayerAndItsHitInfects()
         {
+            SaveLayout(3, LevelGenerator.Type.KillAll);
+            PlayerPrefs.SetInt("wal_1", 2);
             SaveWeapon(0, (Upgrade.Type.AttackSpeed, 1));
+            // A seed on which the nest lets out a kind that the book has not met.
+            UnityEngine.Random.InitState(2);
             Begin();
             Until(() => Player.die, 30);
             var zombie = Zombies.First(z => z.currHp > 0);
             Assert.True(Vector3.Distance(zombie.transform.position, Gc.player.transform.position) < 2);
+            Assert.Equal(Zombies.Max(z => z.zombieId), PlayerPrefs.GetInt("ZBook"));
+            Assert.True(Gc.bookMark.activeSelf);
             Run("wait 0.1");
             Assert.Contains("text informationTableText: Infected!", Look());
         }
