@@ -55,12 +55,6 @@ namespace Host
             return g;
         }
 
-        public static T With<T>(this T c, Action<T> set) where T : Component
-        {
-            set(c);
-            return c;
-        }
-
         public static Sprite Sprite(string name) => new Sprite { name = name };
         public static AudioClip Sound(string name) => new AudioClip { name = name };
         public static Mesh Mesh(string name) => new Mesh { name = name };

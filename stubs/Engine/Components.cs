@@ -66,10 +66,9 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         bool looping = true;
-        internal bool isPlaying { get; private set; } = true;
         public MainModule main => new MainModule(this);
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
 
         public struct MainModule
         {

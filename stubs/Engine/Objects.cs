@@ -120,8 +120,6 @@ namespace UnityEngine
                 if (child.gameObject.active) Collect(child.gameObject, found);
         }
 
-        public bool CompareTag(string value) => tag == value;
-
         public static GameObject FindGameObjectWithTag(string value)
         {
             foreach (var g in Engine.objects)
@@ -139,11 +137,10 @@ namespace UnityEngine
         public override string name { get => owner.name; set => owner.name = value; }
         public T GetComponent<T>() => owner.GetComponent<T>();
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public bool CompareTag(string value) => owner.tag == value;
 
         /// <summary>Built-in components copy every setting that is not [NonSerialized]; scripts
-        /// copy public and [SerializeField] fields.</summary>
+        /// copy public fields.</summary>
         internal virtual void CopyFrom(Component original, Cloner cloner) => cloner.CopyFields(original, this);
     }
 
@@ -290,9 +287,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class HeaderAttribute : Attribute
