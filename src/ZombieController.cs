@@ -756,9 +756,9 @@ public class ZombieController : MonoBehaviour
         yield return new WaitForSeconds(2);
         aSource.PlayOneShot(gController.zombieFx[Random.Range(0, gController.zombieFx.Length)]);
         // The kill was already subtracted when hp hit zero, so a resurrection adds it back and
-        // refreshes the kill mission.
+        // refreshes the kill mission until the boss has come.
         gController.countOfZombies++;
-        if (gController.levelController.gameType == LevelGenerator.Type.KillAll)
+        if (gController.levelController.gameType == LevelGenerator.Type.KillAll && !gController.bossSpawn)
             gController.UpdateMission();
         ressurector = true;
         anim.SetTrigger("Res");

@@ -213,6 +213,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AZombieThatRisesOnceTheBossHasComeDoesNotWinTheDay()
+        {
+            SaveLayout(5, LevelGenerator.Type.KillAll);
+            SaveWeapon(0);
+            Begin();
+            Gc.countOfZombies = 3;
+            var rising = Zombie("Walker", Far);
+            rising.GetDamage(Bullet(Upgrade.Type.DoubleDamage));
+            Assert.NotEqual("Dead", rising.name);
+            Gc.countOfZombies = 1;
+            Zombie("Walker", Far + new Vector3(3, 0, 0)).GetDamage(Bullet(Upgrade.Type.DoubleDamage));
+            Assert.True(Gc.bossSpawn);
+            var boss = Zombies.Single(z => z.boss);
+            int hp = boss.currHp;
+            Until(() => Gc.countOfZombies == 1, 10);
+            Assert.False(Gc.endGameplay);
+            Assert.Equal(hp, boss.currHp);
+        }
+
+        [Fact]
         public void TheSpitterSpitsAtThePlayerAndTheBomberBlowsUpNearIt()
         {
             Calm(0, (Upgrade.Type.AttackSpeed, 1));
