@@ -44,16 +44,17 @@ public class NestController : MonoBehaviour
             }
         }
 
+        // The door is made first, since a player already in reach opens the nest at once.
+        if (box)
+        {
+            door = Instantiate(doorPrefab, doorPos.position, doorPos.rotation, transform);
+        }
+
         if (openOnStart) StartCoroutine(BornStart());
         else
         {
             StartCoroutine(BornDelay());
             StartCoroutine(ChekPlayer());
-        }
-
-        if (box)
-        {
-            door = Instantiate(doorPrefab, doorPos.position, doorPos.rotation, transform);
         }
     }
 
@@ -109,11 +110,12 @@ public class NestController : MonoBehaviour
 
 
     /// <summary>
-    /// Spawns until the nest, the global budget or the mission runs out.
+    /// Spawns until the nest, the global budget or the mission runs out; a nest left with no kind
+    /// of the day spawns nothing.
     /// </summary>
     IEnumerator BornStart()
     {
-        while (countOfZombies > 0 && gController.leftBornZombies > 0 && !gController.missionComplete)
+        while (countOfZombies > 0 && gController.leftBornZombies > 0 && !gController.missionComplete && zombies.Count > 0)
         {
             int temp = 0;
             float randomValue = 0;

@@ -91,6 +91,14 @@ namespace Game.Tests
                 Assert.All(Zombies, z => Assert.True(z.minLevel <= 3));
             }
             Assert.NotEmpty(Zombies);
+
+            // A nest that holds only kinds above the day opens and lets out nothing.
+            var late = Spawn("WallHole", Gc.player.transform.position + Vector3.forward).GetComponentInChildren<NestController>();
+            late.zombies.RemoveAll(z => z.GetComponent<ZombieController>().minLevel <= 3);
+            int count = Gc.zombies.Count;
+            Run("wait 0.1");
+            Assert.True(late.open);
+            Assert.Equal(count, Gc.zombies.Count);
         }
 
         [Fact]
@@ -107,6 +115,13 @@ namespace Game.Tests
             Assert.NotNull(door.GetComponent<Rigidbody>());
             Assert.True(Vector3.Distance(shut, door.transform.position) > 1);
             Until(() => Gc.zombies.Count > 3, 30);
+
+            // One that starts with the player already in reach opens at once and drops its door.
+            Load();
+            var near = Spawn("WallBox", Gc.player.transform.position + Vector3.forward).GetComponentInChildren<NestController>();
+            Run("wait 0.1");
+            Assert.True(near.open);
+            Assert.Contains(Named("Door(Clone)"), d => d.GetComponent<Rigidbody>());
         }
 
         [Fact]
