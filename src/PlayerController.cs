@@ -687,13 +687,14 @@ public class PlayerController : MonoBehaviour
         {
             if (other.CompareTag("Mission"))
             {
-                // The progress bar is spawned only the first time this object is entered.
-                // Re-entering resumes its progress, and switching zones leaves the old zone's
-                // progress on its own object.
+                // The progress bar is spawned only the first time this object is entered, while
+                // its progress is still 0. Re-entering resumes its progress, and switching zones
+                // leaves the old zone's progress, and its bar, on its own object.
                 if (missionObject != other.gameObject)
                 {
                     missionObject = other.gameObject;
-                    Instantiate(missionBarPrefab, other.transform.position, other.transform.rotation, other.transform);
+                    if (other.GetComponent<InteractableObject>().missionProgress == 0)
+                        Instantiate(missionBarPrefab, other.transform.position, other.transform.rotation, other.transform);
                 }
 
                 inZone = true;
