@@ -123,6 +123,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     Vector2 _cp;
     int adsId;
     bool canAd;
+    int ambientChange;
 
     bool showR;
     public void onRewardedVideoLoaded()
@@ -498,21 +499,22 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     }
     IEnumerator ChangeColorAmbient(int colorId)
     {
+        int change = ++ambientChange;
         if (colorId == 0 && !endGameplay)
         {
             musicSource.Stop();
             musicSource.PlayOneShot(music[4]);
         }
-        // The loop ends on exact colour equality; Color.Lerp by a fraction of the gap may take
-        // many frames to close it, so a later call for another colour runs alongside this one.
-        while (RenderSettings.ambientLight != ambientColors[colorId])
+        // The loop ends on colour equality, or when a later call takes over the fade; two fades
+        // running together would hold the colour between their targets.
+        while (change == ambientChange && RenderSettings.ambientLight != ambientColors[colorId])
         {
             RenderSettings.ambientLight = Color.Lerp(RenderSettings.ambientLight,ambientColors[colorId],Time.unscaledDeltaTime*4);
             yield return null;
         }
         // Ambient colour 0 is the normal state; the track picked afterwards depends on whether a
-        // boss is out.
-        if (colorId == 0 && !endGameplay)
+        // boss is out. A fade that was taken over picks none.
+        if (change == ambientChange && colorId == 0 && !endGameplay)
         {
             if (bossSpawn)
             {
