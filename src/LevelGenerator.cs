@@ -277,7 +277,8 @@ public class LevelGenerator : MonoBehaviour {
 		// 3 + level/10 stays below 10 until level 70, so the clamp gives 10 for most levels and
 		// caps the value at 20.
 		gController.canZombies = Mathf.Clamp (3 + (level / 10), 10, 20);
-		gController.canZombies -= PlayerPrefs.GetInt ("LD");
+		// Each death on the day ("LD") takes a slot off, down to one, so the zombies still come.
+		gController.canZombies = System.Math.Max (gController.canZombies - PlayerPrefs.GetInt ("LD"), 1);
 	}
 
 	IEnumerator Storm(){

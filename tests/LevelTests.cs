@@ -23,6 +23,8 @@ namespace Game.Tests
             }
             PlayerPrefs.SetInt("LD", 2);
             Day(1, LevelGenerator.Type.KillAll, 3, 8);
+            PlayerPrefs.SetInt("LD", 12);
+            Day(1, LevelGenerator.Type.KillAll, 3, 1);
             PlayerPrefs.SetInt("LD", 0);
             Day(2, LevelGenerator.Type.TakePos, 999, 10);
             Assert.Equal(2, PlayerPrefs.GetInt("gt_l_2"));
