@@ -70,7 +70,7 @@ namespace Host
         }
 
         /// <summary>Every object of the scene, in hierarchy order.</summary>
-        static IEnumerable<GameObject> All()
+        public static IEnumerable<GameObject> All()
         {
             var stack = new Stack<Transform>(SceneManager.GetActiveScene().GetRootGameObjects().Reverse().Select(g => g.transform));
             while (stack.Count > 0)

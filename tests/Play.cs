@@ -85,10 +85,7 @@ namespace Game.Tests
 
         /// <summary>Every object of the scene with this name (by default only active ones).</summary>
         protected static GameObject[] Named(string name, bool active = true) =>
-            SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(Below).Where(g => g.name == name && (g.activeInHierarchy || !active)).ToArray();
-
-        static System.Collections.Generic.IEnumerable<GameObject> Below(GameObject g) =>
-            new[] { g }.Concat(Enumerable.Range(0, g.transform.childCount).SelectMany(i => Below(g.transform.GetChild(i).gameObject)));
+            Commands.All().Where(g => g.name == name && (g.activeInHierarchy || !active)).ToArray();
 
         /// <summary>A clone of one of the scene's templates, made as the game makes its clones.</summary>
         protected static GameObject Spawn(string template, Vector3 at)
