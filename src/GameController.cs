@@ -634,7 +634,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         {
             if (!scaler.bzz)
             {
-                scaler.transform.localScale = Vector3.one * 0;
+                scaler.transform.localScale = Vector3.zero;
             }
         }
         menu.SetActive(true);
@@ -804,7 +804,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         {
             zombieCards[id].GetComponent<RectTransform>().anchoredPosition = Vector2.MoveTowards(zombieCards[id].GetComponent<RectTransform>().anchoredPosition,_cp,Time.unscaledDeltaTime*1400);  
             zombieCards[id].GetComponent<RectTransform>().localScale = Vector3.MoveTowards(zombieCards[id].GetComponent<RectTransform>().localScale,Vector3.one,Time.unscaledDeltaTime*20);
-            zombieCards[id].GetComponent<RectTransform>().eulerAngles = Vector3.RotateTowards(zombieCards[id].GetComponent<RectTransform>().eulerAngles,new Vector3(0,0,0),Time.unscaledDeltaTime*3,1);
+            zombieCards[id].GetComponent<RectTransform>().eulerAngles = Vector3.RotateTowards(zombieCards[id].GetComponent<RectTransform>().eulerAngles,Vector3.zero,Time.unscaledDeltaTime*3,1);
             yield return null;
         }
         bookList[0].GetComponent<GridLayoutGroup>().enabled = true;
@@ -817,7 +817,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         Scaler[] s = book.GetComponentsInChildren<Scaler>();
         foreach (var scaler in s)
         {
-            scaler.transform.localScale = Vector3.one * 0;
+            scaler.transform.localScale = Vector3.zero;
         }
         book.SetActive(true);
         foreach (var scaler in s)
@@ -1301,8 +1301,8 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         {
             crates[i].gameObject.SetActive(false);
         }
-            GameObject _ge = Instantiate(greenExplosion,cameraController.transform,false);
-            cameraController.transform.GetChild(1).gameObject.SetActive(true);
+        Instantiate(greenExplosion,cameraController.transform,false);
+        cameraController.transform.GetChild(1).gameObject.SetActive(true);
         canvas.GetComponent<Animator>().SetBool("OpenLoot",true);
         // Restores the real level from PlayerPrefs after the clamp above. OnGrabWeapon and OnDrop
         // read it for the rating check only after this reload.

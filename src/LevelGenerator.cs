@@ -50,14 +50,12 @@ public class LevelGenerator : MonoBehaviour {
 		case (1):
 			gController.leftBornZombies = 3;
 			gameType = Type.KillAll;
-			GameObject tKill = Instantiate (tutorials [0], tutorials [0].transform.position, tutorials [0].transform.rotation, transform);
-			spawn = tKill;
+			spawn = Instantiate (tutorials [0], tutorials [0].transform.position, tutorials [0].transform.rotation, transform);
 			break;	
 		case (2):
 			gController.leftBornZombies = 999;
 			gameType = Type.TakePos;
-			GameObject tPos = Instantiate (tutorials [1], tutorials [1].transform.position, tutorials [1].transform.rotation, transform);
-			spawn = tPos;
+			spawn = Instantiate (tutorials [1], tutorials [1].transform.position, tutorials [1].transform.rotation, transform);
 			PlayerPrefs.SetInt ("gt_l_" + level, 2);
 			break;
 		default:
@@ -73,8 +71,7 @@ public class LevelGenerator : MonoBehaviour {
 				for (int i = 0; i < wallPos.Length; i++) {
 					if (!spawnInst) {
 						if (PlayerPrefs.GetInt ("spawn_pos") == i) {
-							GameObject spawn_ = Instantiate (spawns [PlayerPrefs.GetInt ("spawn_id")], wallPos [i].transform.position, wallPos [i].transform.rotation, transform);
-							spawn = spawn_;
+							spawn = Instantiate (spawns [PlayerPrefs.GetInt ("spawn_id")], wallPos [i].transform.position, wallPos [i].transform.rotation, transform);
 							spawnInst = true;
 						} else {
 							Instantiate (wallPrefab [PlayerPrefs.GetInt ("wal_" + i)], wallPos [i].transform.position, wallPos [i].transform.rotation, transform);
@@ -153,8 +150,7 @@ public class LevelGenerator : MonoBehaviour {
 						// so exactly one spawn is always placed.
 						if (Random.Range (0, wallPos.Length) < 2 || i == wallPos.Length - 1) {
 							iR = Random.Range (0, spawns.Length);
-							GameObject spawn_ = Instantiate (spawns [iR], wallPos [i].transform.position, wallPos [i].transform.rotation, transform);
-							spawn = spawn_;
+							spawn = Instantiate (spawns [iR], wallPos [i].transform.position, wallPos [i].transform.rotation, transform);
 							spawnInst = true;
 							PlayerPrefs.SetInt ("spawn_pos", i);
 							PlayerPrefs.SetInt ("spawn_id", iR);

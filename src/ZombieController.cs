@@ -118,7 +118,7 @@ public class ZombieController : MonoBehaviour
         startHp = currHp;
         if (boss)
         {
-            gController.bossBar.transform.GetChild(0).GetComponent<Image>().fillAmount = (float)currHp / (float)startHp;
+            gController.bossBar.transform.GetChild(0).GetComponent<Image>().fillAmount = (float)currHp / startHp;
             switch (zombieId)
             {
                 case 5:
@@ -459,7 +459,7 @@ public class ZombieController : MonoBehaviour
             // With footbalCounts above zero the bar is left unchanged. For boss 5 it starts at 7,
             // so the bar holds until that count reaches zero.
             if (footbalCounts == 0)
-            gController.bossBar.transform.GetChild(0).GetComponent<Image>().fillAmount = (float)currHp / (float)startHp;
+            gController.bossBar.transform.GetChild(0).GetComponent<Image>().fillAmount = (float)currHp / startHp;
         }
         if (currHp < 1)
         {
