@@ -120,7 +120,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     bool menuProcess = true;
     bool cardProcess;
     bool eqWeapons;
-    Vector2 _cp;
+    Vector2 cardPosition;
     int adsId;
     bool canAd;
     int ambientChange;
@@ -256,9 +256,9 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         }
         else
         {
-            int _fc = UnityEngine.Random.Range(0,fogColors.Length);
-            RenderSettings.fogColor = fogColors[_fc];
-            PlayerPrefs.SetInt("fc",_fc);
+            int fogColorId = UnityEngine.Random.Range(0,fogColors.Length);
+            RenderSettings.fogColor = fogColors[fogColorId];
+            PlayerPrefs.SetInt("fc",fogColorId);
         }
 
         if (PlayerPrefs.GetInt("w_r",-1)>-1)
@@ -489,11 +489,11 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     }
     IEnumerator ChangeColorFog()
     {
-        int _r = UnityEngine.Random.Range(0,fogColors.Length);
-        PlayerPrefs.SetInt("fc",_r);
-        while (RenderSettings.fogColor != fogColors[_r])
+        int fogColorId = UnityEngine.Random.Range(0,fogColors.Length);
+        PlayerPrefs.SetInt("fc",fogColorId);
+        while (RenderSettings.fogColor != fogColors[fogColorId])
         {
-            RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor,fogColors[_r],Time.unscaledDeltaTime*3);
+            RenderSettings.fogColor = Color.Lerp(RenderSettings.fogColor,fogColors[fogColorId],Time.unscaledDeltaTime*3);
             yield return null;
         }
     }
@@ -564,8 +564,8 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     IEnumerator RageProgress()
     {
         rage = true;
-        float _as = player.GetComponent<Animator>().GetFloat("AttackSpeed");
-        float _rs = player.GetComponent<Animator>().GetFloat("ReloadSpeed");
+        float attackSpeed = player.GetComponent<Animator>().GetFloat("AttackSpeed");
+        float reloadSpeed = player.GetComponent<Animator>().GetFloat("ReloadSpeed");
         player.GetComponent<Animator>().SetFloat("AttackSpeed",2);
         player.GetComponent<Animator>().SetFloat("ReloadSpeed",2);
         currRage = 0;
@@ -577,8 +577,8 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             rageBar.fillAmount = Mathf.MoveTowards(rageBar.fillAmount,0,Time.deltaTime/30);
             yield return null;
         }
-        player.GetComponent<Animator>().SetFloat("AttackSpeed",_as);
-        player.GetComponent<Animator>().SetFloat("ReloadSpeed",_rs);
+        player.GetComponent<Animator>().SetFloat("AttackSpeed",attackSpeed);
+        player.GetComponent<Animator>().SetFloat("ReloadSpeed",reloadSpeed);
         rage = false;
         StartCoroutine(ChangeColorAmbient(0));
     }
@@ -629,8 +629,8 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     {
         yield return new WaitForSecondsRealtime(.4f);
         // Scalers flagged bzz keep their scale, the rest start at zero so Animation grows them in.
-        Scaler[] s = menu.GetComponentsInChildren<Scaler>();
-        foreach (var scaler in s)
+        Scaler[] scalers = menu.GetComponentsInChildren<Scaler>();
+        foreach (var scaler in scalers)
         {
             if (!scaler.bzz)
             {
@@ -638,7 +638,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             }
         }
         menu.SetActive(true);
-        foreach (var scaler in s)
+        foreach (var scaler in scalers)
         {
             scaler.Animation();
         }
@@ -716,7 +716,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             if (zombieCards[i].GetComponent<RectTransform>().localScale.x > 1)
             {
                 zombieCards[i].GetComponent<RectTransform>().localScale = Vector3.one;
-                zombieCards[i].GetComponent<RectTransform>().anchoredPosition = _cp;
+                zombieCards[i].GetComponent<RectTransform>().anchoredPosition = cardPosition;
                 zombieCards[i].GetComponent<RectTransform>().eulerAngles = Vector3.zero;
             }
         }
@@ -736,10 +736,10 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     {
         cardProcess = true;
         // Grid layout is switched off so it does not snap the moving card back; HideCard switches
-        // it on again after the card returns to _cp.
+        // it on again after the card returns to cardPosition.
         bookList[0].GetComponent<GridLayoutGroup>().enabled = false;
         bookList[1].GetComponent<GridLayoutGroup>().enabled = false;
-        _cp = zombieCards[id].GetComponent<RectTransform>().anchoredPosition;
+        cardPosition = zombieCards[id].GetComponent<RectTransform>().anchoredPosition;
         for (int i = 0; i < zombieCards.Length; i++)
         {
             if (i != id)
@@ -750,8 +750,8 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
                 }
             }
         }
-        // The card moves to a fixed spot at 3x scale; _cp keeps its grid position so it can be
-        // returned later.
+        // The card moves to a fixed spot at 3x scale; cardPosition keeps its grid position so it
+        // can be returned later.
         while (zombieCards[id].GetComponent<RectTransform>().anchoredPosition != new Vector2(200,-280) || zombieCards[id].GetComponent<RectTransform>().localScale != Vector3.one*3)
         {
             zombieCards[id].GetComponent<RectTransform>().anchoredPosition = Vector2.MoveTowards(zombieCards[id].GetComponent<RectTransform>().anchoredPosition,new Vector2(200,-280),Time.unscaledDeltaTime*1400);  
@@ -800,9 +800,9 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
                 }
             }
         }
-        while (zombieCards[id].GetComponent<RectTransform>().anchoredPosition != _cp || zombieCards[id].GetComponent<RectTransform>().localScale != Vector3.one)
+        while (zombieCards[id].GetComponent<RectTransform>().anchoredPosition != cardPosition || zombieCards[id].GetComponent<RectTransform>().localScale != Vector3.one)
         {
-            zombieCards[id].GetComponent<RectTransform>().anchoredPosition = Vector2.MoveTowards(zombieCards[id].GetComponent<RectTransform>().anchoredPosition,_cp,Time.unscaledDeltaTime*1400);  
+            zombieCards[id].GetComponent<RectTransform>().anchoredPosition = Vector2.MoveTowards(zombieCards[id].GetComponent<RectTransform>().anchoredPosition,cardPosition,Time.unscaledDeltaTime*1400);  
             zombieCards[id].GetComponent<RectTransform>().localScale = Vector3.MoveTowards(zombieCards[id].GetComponent<RectTransform>().localScale,Vector3.one,Time.unscaledDeltaTime*20);
             zombieCards[id].GetComponent<RectTransform>().eulerAngles = Vector3.RotateTowards(zombieCards[id].GetComponent<RectTransform>().eulerAngles,Vector3.zero,Time.unscaledDeltaTime*3,1);
             yield return null;
@@ -814,13 +814,13 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     IEnumerator OpenBook()
     {
         yield return new WaitForSecondsRealtime(.4f);
-        Scaler[] s = book.GetComponentsInChildren<Scaler>();
-        foreach (var scaler in s)
+        Scaler[] scalers = book.GetComponentsInChildren<Scaler>();
+        foreach (var scaler in scalers)
         {
             scaler.transform.localScale = Vector3.zero;
         }
         book.SetActive(true);
-        foreach (var scaler in s)
+        foreach (var scaler in scalers)
         {
             scaler.Animation();
         }
@@ -847,7 +847,7 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
                 if (zombieCards[i].GetComponent<RectTransform>().localScale.x > 1)
                 {
                     zombieCards[i].GetComponent<RectTransform>().localScale = Vector3.one;
-                    zombieCards[i].GetComponent<RectTransform>().anchoredPosition = _cp;
+                    zombieCards[i].GetComponent<RectTransform>().anchoredPosition = cardPosition;
                     zombieCards[i].GetComponent<RectTransform>().eulerAngles = Vector3.zero;
                 }
             }
@@ -1058,33 +1058,33 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         {
             lootButtons[2].SetActive(false);
         }
-        Weapon _currWeapon = player.GetComponent<PlayerController>().weapon;
+        Weapon currWeapon = player.GetComponent<PlayerController>().weapon;
 
-        currWeaponIcon.sprite = _currWeapon.icon;
+        currWeaponIcon.sprite = currWeapon.icon;
         // Upgrade rows are switched on but never switched off here, so currWeaponUpgrades must
         // have at least as many entries as the current weapon's upgrades.
-        for (int i = 0; i < _currWeapon.upgrades.Count; i++)
+        for (int i = 0; i < currWeapon.upgrades.Count; i++)
         {
             
             currWeaponUpgrades[i].SetActive(true);
-            currWeaponUpgrades[i].transform.GetChild(0).GetComponent<Image>().sprite = _currWeapon.upgrades[i].icon;
-            switch (_currWeapon.upgrades[i].boostType)
+            currWeaponUpgrades[i].transform.GetChild(0).GetComponent<Image>().sprite = currWeapon.upgrades[i].icon;
+            switch (currWeapon.upgrades[i].boostType)
             {
                 case Upgrade.Type.MaxAmo:
-                    currWeaponUpgrades[i].transform.GetChild(1).GetComponent<Text>().text = _currWeapon.upgrades[i].name+" <color=aqua>"+_currWeapon.upgrades[i].value+" bullets</color>.";
+                    currWeaponUpgrades[i].transform.GetChild(1).GetComponent<Text>().text = currWeapon.upgrades[i].name+" <color=aqua>"+currWeapon.upgrades[i].value+" bullets</color>.";
                     break;
                 case Upgrade.Type.MaxShells:
-                    currWeaponUpgrades[i].transform.GetChild(1).GetComponent<Text>().text = _currWeapon.upgrades[i].name+" <color=aqua>"+_currWeapon.upgrades[i].value+"</color>.";
+                    currWeaponUpgrades[i].transform.GetChild(1).GetComponent<Text>().text = currWeapon.upgrades[i].name+" <color=aqua>"+currWeapon.upgrades[i].value+"</color>.";
                     break;
                 default:
-                    currWeaponUpgrades[i].transform.GetChild(1).GetComponent<Text>().text = _currWeapon.upgrades[i].name+" <color=aqua>"+_currWeapon.upgrades[i].value+"%</color>.";
+                    currWeaponUpgrades[i].transform.GetChild(1).GetComponent<Text>().text = currWeapon.upgrades[i].name+" <color=aqua>"+currWeapon.upgrades[i].value+"%</color>.";
                     break;
             }
             
         }
         #region weapon logic
-        int weaponsId = 0;
-        bool nw = false;
+        int pickedId = 0;
+        bool newWeapon = false;
         List<Weapon> avWeapons = new List<Weapon>();
         // Weapons below the current level form the weighted random pool; a weapon whose minLevel
         // equals the level is given outright as a new weapon and ends the scan, so array order
@@ -1098,34 +1098,34 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             else if  (weapons[i].minLevel == levelController.level)
             {
                 dropWeapon = weapons[i];
-                nw = true;
+                newWeapon = true;
                 break;
             }
         }
-        float rB = 0;
+        float totalChance = 0;
         for (int i = 0; i < avWeapons.Count; i++)
         {
-            rB += avWeapons[i].dropChance;
+            totalChance += avWeapons[i].dropChance;
         }
         // Weighted pick: roll in [0, total weight) and take the first weapon whose running weight
         // passes the roll. With weights 1, 3 and a roll of 2.5, the second weapon is picked.
-        float w_roll = UnityEngine.Random.Range(0,rB);
+        float w_roll = UnityEngine.Random.Range(0,totalChance);
         float w_cur_roll = 0;
         for (int i = 0; i < avWeapons.Count; i++)
         {
             w_cur_roll += avWeapons[i].dropChance;
             if (w_roll < w_cur_roll)
             {
-                weaponsId = i;
+                pickedId = i;
                 break;
             }
         }
         
         // If no weapon is below the level and none is new, avWeapons is empty and this index
         // fails, so the weapon table must cover every reachable level.
-        if (!nw)
+        if (!newWeapon)
         {
-            dropWeapon = avWeapons[weaponsId];
+            dropWeapon = avWeapons[pickedId];
         }
         else
         {
@@ -1145,21 +1145,21 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         // The upgrade list belongs to the shared Weapon asset and is cleared and refilled here,
         // and the Upgrade objects added are the shared entries whose value was just overwritten.
         dropWeapon.upgrades.Clear();
-        weaponsId = 0;
+        pickedId = 0;
         List<Upgrade> avUpgrades = new List<Upgrade>();
         for (int i = 0; i < upgrades.Length; i++)
         {
             if (upgrades[i].minLevel <= levelController.level)
             {
-                bool pen = false;
+                bool conflict = false;
                 for (int j = 0; j < upgrades[i].conflictWeapon.Length; j++)
                 {
                     if (dropWeapon.type == upgrades[i].conflictWeapon[j])
                     {
-                        pen = true;
+                        conflict = true;
                     }
                 }
-                if (!pen)
+                if (!conflict)
                 {
                     avUpgrades.Add(upgrades[i]);
                 }
@@ -1170,19 +1170,19 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
         // lootUpgrades needs at least four entries.
         for (int i = 0; i < 4; i++)
         {
-            rB= 0;
+            totalChance= 0;
             for (int j = 0; j < avUpgrades.Count; j++)
             {
-                rB += avUpgrades[j].dropChance;
+                totalChance += avUpgrades[j].dropChance;
             }
-            w_roll = UnityEngine.Random.Range(0,rB);
+            w_roll = UnityEngine.Random.Range(0,totalChance);
             w_cur_roll = 0;
             for (int j = 0; j < avUpgrades.Count; j++)
             {
                 w_cur_roll+= avUpgrades[j].dropChance;
                 if (w_roll < w_cur_roll)
                 {
-                    weaponsId = j;
+                    pickedId = j;
                     break;
                 }
             }
@@ -1216,25 +1216,25 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             }
             // The multiplier turns budget points into the upgrade's own unit; ammo and shell
             // counts are then truncated to whole numbers, and a truncated zero adds no upgrade.
-            rand *= avUpgrades[weaponsId].multiplier;
-            avUpgrades[weaponsId].value = (float)System.Math.Round(rand,1);
-            switch (avUpgrades[weaponsId].boostType)
+            rand *= avUpgrades[pickedId].multiplier;
+            avUpgrades[pickedId].value = (float)System.Math.Round(rand,1);
+            switch (avUpgrades[pickedId].boostType)
             {
                 case Upgrade.Type.MaxAmo:
                 case Upgrade.Type.MaxShells:
-                    avUpgrades[weaponsId].value =(int) avUpgrades[weaponsId].value;
+                    avUpgrades[pickedId].value =(int) avUpgrades[pickedId].value;
                     break;
             }
             
             if (rand > 0)
             {
-                if (avUpgrades[weaponsId].value > 0)
+                if (avUpgrades[pickedId].value > 0)
                 {
-                    dropWeapon.upgrades.Add(avUpgrades[weaponsId]);
+                    dropWeapon.upgrades.Add(avUpgrades[pickedId]);
                     // The chosen upgrade is removed from the pool so one weapon never gets the
                     // same upgrade twice; the weights are summed again on the next pass because
                     // the pool shrank.
-                    avUpgrades.RemoveAt(weaponsId);
+                    avUpgrades.RemoveAt(pickedId);
                 }
                 
             }
@@ -1244,13 +1244,14 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             }
            
         }
-        // a and b are the top and bottom of the budget range (level*5 and level*3), so rarePercent
-        // is how far the rolled budget sits above the bottom. Example at level 10: a=50, b=30, a
-        // budget of 45 gives item=25 and rarePercent=75, which maps to case 7 and rareId 3.
-        float a = levelController.level*4+levelController.level;
-        float b = levelController.level*4-levelController.level;
-        float item = (a-maxLootCount)/(a-b)*100;
-        float rarePercent = 100-item;
+        // budgetTop and budgetBottom are the top and bottom of the budget range (level*5 and
+        // level*3), so rarePercent is how far the rolled budget sits above the bottom. Example at
+        // level 10: top 50, bottom 30, a budget of 45 gives belowTop=25 and rarePercent=75, which
+        // maps to case 7 and rareId 3.
+        float budgetTop = levelController.level*4+levelController.level;
+        float budgetBottom = levelController.level*4-levelController.level;
+        float belowTop = (budgetTop-maxLootCount)/(budgetTop-budgetBottom)*100;
+        float rarePercent = 100-belowTop;
         // The switch buckets rarePercent into tenths; a value of 100 or more, or below 0, matches
         // no case and leaves rareId as it was.
         switch ((int)(10*(rarePercent/100)))
@@ -1394,12 +1395,12 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
             musicSource.Stop();
             musicSource.PlayOneShot(music[1]);
             aSource.PlayOneShot(zombieFx[UnityEngine.Random.Range(0,zombieFx.Length)]);
-            GameObject _b = Instantiate(zombieBosses[UnityEngine.Random.Range(0,zombieBosses.Count)]);
-            cameraController.ShowBoss(_b.transform);
-            Instantiate(bossHole,_b.transform.position+Vector3.up*.05f,bossHole.transform.rotation);
+            GameObject boss = Instantiate(zombieBosses[UnityEngine.Random.Range(0,zombieBosses.Count)]);
+            cameraController.ShowBoss(boss.transform);
+            Instantiate(bossHole,boss.transform.position+Vector3.up*.05f,bossHole.transform.rotation);
             // Clears any object without a protected tag within 2 units of the spawn point, so the
             // boss does not appear inside scenery.
-            Collider[] c = Physics.OverlapSphere(_b.transform.position, 2);
+            Collider[] c = Physics.OverlapSphere(boss.transform.position, 2);
             foreach (var col in c)
             {
                 switch (col.tag)
@@ -1474,8 +1475,8 @@ public class GameController : MonoBehaviour, IRewardedVideoAdListener
     {
         // The impact goes on the icon of the round just spent, counted from the start of the row,
         // which matches how UpdateBullets dims from the front.
-        int _bi = maxAmo-currAmo;
-        Instantiate(bulletImpactPrefab,bulletsContainter.GetChild(_bi).transform.position,bulletsContainter.GetChild(_bi).transform.rotation,weaponIcon.transform);
+        int spentRound = maxAmo-currAmo;
+        Instantiate(bulletImpactPrefab,bulletsContainter.GetChild(spentRound).transform.position,bulletsContainter.GetChild(spentRound).transform.rotation,weaponIcon.transform);
     }
 
     public void Restart()
