@@ -231,14 +231,14 @@ public class ZombieController : MonoBehaviour
             agent.isStopped = false;
             anim.SetBool("Run", true);
             agent.destination = footbalTarget;
-            GameObject _ft = Instantiate(footballTarget, new Vector3(footbalTarget.x, 0.1f, footbalTarget.z), footballTarget.transform.rotation);
+            GameObject targetMark = Instantiate(footballTarget, new Vector3(footbalTarget.x, 0.1f, footbalTarget.z), footballTarget.transform.rotation);
             // The charge ends only at 0.5 units from the stored target. That target is the
             // player's position when the ability fired, not where the player is now.
             while (Vector3.Distance(transform.position,footbalTarget)>0.5f)
             {
                 yield return new WaitForEndOfFrame();
             }
-            Destroy(_ft);
+            Destroy(targetMark);
             footballCube.SetActive(false);
             if (agent.enabled && !agent.isStopped)
             {
@@ -339,8 +339,8 @@ public class ZombieController : MonoBehaviour
             // stopping distance.
             if (Vector3.Distance(transform.position, agent.destination) <= agent.stoppingDistance+0.2f && currHp > 0 && anim.GetBool("Attack") && !headDoll.activeInHierarchy)
             {
-                GameObject _e = Instantiate(greenExplosion, headDoll.transform.parent.position, Quaternion.identity);
-                _e.GetComponent<Rigidbody>().AddForce(transform.forward * 7, ForceMode.Impulse);
+                GameObject spit = Instantiate(greenExplosion, headDoll.transform.parent.position, Quaternion.identity);
+                spit.GetComponent<Rigidbody>().AddForce(transform.forward * 7, ForceMode.Impulse);
             }
             anim.SetBool("Attack", false);
         }
@@ -417,8 +417,8 @@ public class ZombieController : MonoBehaviour
             Instantiate(greenExplosion, transform.position + transform.forward + Vector3.up, gController.player.transform.rotation, transform);
             return;
         }
-        Quaternion _brot = player.transform.rotation;
-        Instantiate(bloods[0], transform.position + Vector3.up * 1.5f + player.forward * 0.7f, _brot); 
+        Quaternion hitRotation = player.transform.rotation;
+        Instantiate(bloods[0], transform.position + Vector3.up * 1.5f + player.forward * 0.7f, hitRotation); 
         currHp--;
         aSource.PlayOneShot(gController.bulletFx[Random.Range(0, gController.bulletFx.Length)]);
 
@@ -427,7 +427,7 @@ public class ZombieController : MonoBehaviour
             if (heads[headId].activeInHierarchy && !headDoll.activeInHierarchy)
             {
                 GetComponent<Collider>().enabled = false;
-                Instantiate(effects[0], transform.position + Vector3.up * 1.8f, _brot);
+                Instantiate(effects[0], transform.position + Vector3.up * 1.8f, hitRotation);
                 heads[headId].SetActive(false);
                 headDoll.transform.SetParent(null);
                 headDoll.SetActive(true);
@@ -440,13 +440,13 @@ public class ZombieController : MonoBehaviour
         }
         if (bulletUpgrade.boostType == Upgrade.Type.PiercingBullets)
         {
-            Instantiate(bloods[1], transform.position + Vector3.up * 1.5f + player.forward * 0.7f, _brot);
-            Quaternion _rt = Quaternion.LookRotation(transform.position - player.position);
-            _rt.eulerAngles += new Vector3(90, 0, 0);
-            GameObject _a = Instantiate(player.GetComponent<PlayerController>().bullet, transform.position - transform.forward + Vector3.up * 1.5f, _rt);
+            Instantiate(bloods[1], transform.position + Vector3.up * 1.5f + player.forward * 0.7f, hitRotation);
+            Quaternion rotation = Quaternion.LookRotation(transform.position - player.position);
+            rotation.eulerAngles += new Vector3(90, 0, 0);
+            GameObject pierceBullet = Instantiate(player.GetComponent<PlayerController>().bullet, transform.position - transform.forward + Vector3.up * 1.5f, rotation);
             // The spawned bullet is marked so it does not hit this same zombie again.
-            _a.GetComponent<Bullet>().dontUsefor = this;
-            _a.GetComponent<TrailRenderer>().startColor = Color.cyan;
+            pierceBullet.GetComponent<Bullet>().dontUsefor = this;
+            pierceBullet.GetComponent<TrailRenderer>().startColor = Color.cyan;
         }
         if (bulletUpgrade.boostType == Upgrade.Type.DoubleDamage)
         {
@@ -487,9 +487,9 @@ public class ZombieController : MonoBehaviour
             {                             
                 if (type == zombieType.tank)
                 {
-                    bool _tank = true;
+                    bool noPartLeft = true;
                     // Only the first part that is still kinematic (still attached) is knocked off
-                    // per depletion. Once one is found, _tank turns false and the loop breaks,
+                    // per depletion. Once one is found, noPartLeft turns false and the loop breaks,
                     // because RemoveAt shifts the later indices down.
                     for (int i = 0; i < footbalParts.Count; i++)
                     {
@@ -497,7 +497,7 @@ public class ZombieController : MonoBehaviour
                         {
                             if (footbalParts[i].GetComponent<Rigidbody>().isKinematic)
                             {
-                                _tank = false;
+                                noPartLeft = false;
                                 footbalParts[i].transform.SetParent(null);
                                 footbalParts[i].GetComponent<Rigidbody>().isKinematic = false;
                                 footbalParts[i].GetComponent<Rigidbody>().AddForce(player.forward * 6 + Vector3.up, ForceMode.Impulse);
@@ -512,7 +512,7 @@ public class ZombieController : MonoBehaviour
                             }
                         }
                     }
-                    if (_tank)
+                    if (noPartLeft)
                     {
                         gController.canvas.GetComponent<Animator>().SetBool("Inf", true);
                         gController.EndGame();
@@ -572,7 +572,7 @@ public class ZombieController : MonoBehaviour
                     case Upgrade.Type.Knockback:
                         if (!effectProcess)
                         {
-                            Instantiate(effects[1], transform.position + Vector3.up * 1.5f, _brot);
+                            Instantiate(effects[1], transform.position + Vector3.up * 1.5f, hitRotation);
                             StartCoroutine(Knockback());
                         }
                         break;
@@ -648,12 +648,12 @@ public class ZombieController : MonoBehaviour
         // Once the mission is complete, the blast no longer hurts the player.
         if (!gController.missionComplete)
         {
-            Collider[] _col = Physics.OverlapSphere(transform.position, 3);
-            foreach (Collider _c in _col)
+            Collider[] colliders = Physics.OverlapSphere(transform.position, 3);
+            foreach (Collider col in colliders)
             {
-                if (_c.CompareTag("Player"))
+                if (col.CompareTag("Player"))
                 {
-                    _c.GetComponent<PlayerController>().GetDamage();
+                    col.GetComponent<PlayerController>().GetDamage();
                 }
             }
         }
@@ -702,12 +702,12 @@ public class ZombieController : MonoBehaviour
         Instantiate(effects[2], transform.position, effects[2].transform.rotation);
         // An explosion bullet kills every zombie within 3 units, bosses included, through
         // GetKillDamage.
-        Collider[] _col = Physics.OverlapSphere(transform.position, 3);
-        foreach (Collider _c in _col)
+        Collider[] colliders = Physics.OverlapSphere(transform.position, 3);
+        foreach (Collider col in colliders)
         {
-            if (_c.CompareTag("Zombie"))
+            if (col.CompareTag("Zombie"))
             {
-                _c.GetComponent<ZombieController>().GetKillDamage();
+                col.GetComponent<ZombieController>().GetKillDamage();
             }
         }
         gameObject.SetActive(false);
@@ -722,16 +722,16 @@ public class ZombieController : MonoBehaviour
         // fall out of step while slowed.
         agent.speed = moveSpeed/2;
         anim.SetFloat("MoveSpeed", moveAnimSpeed / 3);
-        GameObject _s = Instantiate(effects[3], new Vector3(transform.position.x, 0, transform.position.z), effects[3].transform.rotation, transform);
+        GameObject slowEffect = Instantiate(effects[3], new Vector3(transform.position.x, 0, transform.position.z), effects[3].transform.rotation, transform);
         yield return new WaitForSeconds(3);
-        _s.GetComponent<ParticleSystem>().Stop();
+        slowEffect.GetComponent<ParticleSystem>().Stop();
         agent.speed = moveSpeed;
         anim.SetFloat("MoveSpeed", moveAnimSpeed);
         effectProcess = false;
         // The effect object stays 1.5 s longer so its particles can fade after Stop.
         yield return new WaitForSeconds(1.5f);
         aSource.PlayOneShot(gController.zombieFx[Random.Range(0, gController.zombieFx.Length)]);
-        Destroy(_s);
+        Destroy(slowEffect);
     }
 
     IEnumerator Corpse()
@@ -742,10 +742,10 @@ public class ZombieController : MonoBehaviour
         yield return new WaitForSeconds(3);
         // The corpse sinks 2 units at 2 units per second, so about one second after a 3 s pause,
         // then the object is deactivated rather than destroyed.
-        Vector3 _t = transform.position + Vector3.down * 2;
-        while (transform.position.y > _t.y)
+        Vector3 sinkTarget = transform.position + Vector3.down * 2;
+        while (transform.position.y > sinkTarget.y)
         {
-            transform.position = Vector3.MoveTowards(transform.position, _t, Time.deltaTime * 2);
+            transform.position = Vector3.MoveTowards(transform.position, sinkTarget, Time.deltaTime * 2);
             yield return null;
         }
         gameObject.SetActive(false);
