@@ -10,7 +10,7 @@ public class Bullet : MonoBehaviour
     /// Set once the bullet has hit something; later collisions then neither damage nor restart the
     /// delay.
     /// </summary>
-    private bool d;
+    private bool hit;
 
     private void Start()
     {
@@ -29,13 +29,13 @@ public class Bullet : MonoBehaviour
     private void OnCollisionEnter(Collision collision)
     {
         // The zombie in dontUsefor is never damaged by this bullet.
-        if (collision.gameObject.GetComponent<ZombieController>() && collision.gameObject.GetComponent<ZombieController>() != dontUsefor && !d)
+        if (collision.gameObject.GetComponent<ZombieController>() && collision.gameObject.GetComponent<ZombieController>() != dontUsefor && !hit)
         {
             collision.gameObject.GetComponent<ZombieController>().GetDamage(upgrade);
         }
         // Bullets pass through each other; anything else stops the bullet, which is removed a
         // second later.
-        if (!collision.collider.CompareTag("Bullet") && !d)
+        if (!collision.collider.CompareTag("Bullet") && !hit)
         {
             GetComponent<Rigidbody>().isKinematic = true;
             StartCoroutine(DestroyDelay());
@@ -44,7 +44,7 @@ public class Bullet : MonoBehaviour
 
     private IEnumerator DestroyDelay()
     {
-        d = true;
+        hit = true;
         yield return new WaitForSeconds(1);
         Destroy(gameObject);
     }

@@ -7,7 +7,7 @@ public class CameraController : MonoBehaviour
     public Transform target;
     public float speed;
     private Vector3 offset;
-    private bool bos;
+    private bool showingBoss;
     private bool shakeProcess;
 
     /// <summary>
@@ -21,7 +21,7 @@ public class CameraController : MonoBehaviour
 
     private void Update()
     {
-        if (!bos)
+        if (!showingBoss)
         {
             // The follow ignores the target's height and uses unscaled time so it keeps up during
             // slow motion.
@@ -34,7 +34,7 @@ public class CameraController : MonoBehaviour
     /// </summary>
     public void ShowBoss(Transform boss)
     {
-        bos = true;
+        showingBoss = true;
         StartCoroutine(DelayToPlayer(boss.position));
     }
 
@@ -81,11 +81,11 @@ public class CameraController : MonoBehaviour
     private IEnumerator DelayToPlayer(Vector3 tar)
     {
         Time.timeScale = 0.1f;
-        Vector3 t = new Vector3(tar.x, 0, tar.z) + offset;
+        Vector3 destination = new Vector3(tar.x, 0, tar.z) + offset;
         // Exact equality ends the loop because MoveTowards lands on the target exactly.
-        while (transform.position != t)
+        while (transform.position != destination)
         {
-            transform.position = Vector3.MoveTowards(transform.position, t, Time.unscaledDeltaTime * speed);
+            transform.position = Vector3.MoveTowards(transform.position, destination, Time.unscaledDeltaTime * speed);
             yield return null;
         }
         StartCoroutine(ShowBossHp());
@@ -93,6 +93,6 @@ public class CameraController : MonoBehaviour
         // Realtime wait, since time scale is still 0.1 here.
         yield return new WaitForSecondsRealtime(1.5f);
         Time.timeScale = 1;
-        bos = false;
+        showingBoss = false;
     }
 }

@@ -282,16 +282,16 @@ public class LevelGenerator : MonoBehaviour {
 		// down to 0.2. It then restarts itself, so the cycle runs for as long as this object
 		// lives.
 		yield return new WaitForSeconds (UnityEngine.Random.Range (5f,10f));
-		int _r = UnityEngine.Random.Range (2, 4);
-		for(int i = 0; i < _r; i++) {
-			float s = UnityEngine.Random.Range (8f,12f);
+		int flashes = UnityEngine.Random.Range (2, 4);
+		for(int i = 0; i < flashes; i++) {
+			float flashSpeed = UnityEngine.Random.Range (8f,12f);
 			while (directionalLight.intensity < 1.5f) {
-				directionalLight.intensity = Mathf.MoveTowards (directionalLight.intensity, 1.5f, Time.deltaTime * s);
+				directionalLight.intensity = Mathf.MoveTowards (directionalLight.intensity, 1.5f, Time.deltaTime * flashSpeed);
 				yield return null;
 			}
-			s = UnityEngine.Random.Range (8f,12f);
+			flashSpeed = UnityEngine.Random.Range (8f,12f);
 			while (directionalLight.intensity > 0.2f) {
-				directionalLight.intensity = Mathf.MoveTowards (directionalLight.intensity, 0.2f, Time.deltaTime * s);
+				directionalLight.intensity = Mathf.MoveTowards (directionalLight.intensity, 0.2f, Time.deltaTime * flashSpeed);
 				yield return null;
 			}
 		}

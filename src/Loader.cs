@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 public class Loader : MonoBehaviour
 {
     public Text loadText;
-    private float _t;
+    private float shownProgress;
 
 
 
@@ -27,9 +27,9 @@ public class Loader : MonoBehaviour
         while (!asyncLoad.isDone)
         {
             // Displayed progress eases toward the real value at 3 per second, so it never jumps.
-            _t = Mathf.MoveTowards(_t, asyncLoad.progress, Time.deltaTime * 3);
+            shownProgress = Mathf.MoveTowards(shownProgress, asyncLoad.progress, Time.deltaTime * 3);
             // Shows the eased value as a percent plus 10; progress 0.9 shows "loading 100".
-            loadText.text = "loading " + (System.Math.Round(_t, 2) * 100 + 10);
+            loadText.text = "loading " + (System.Math.Round(shownProgress, 2) * 100 + 10);
             yield return null;
         }
     }

@@ -117,22 +117,22 @@ public class NestController : MonoBehaviour
     {
         while (countOfZombies > 0 && gController.leftBornZombies > 0 && !gController.missionComplete && zombies.Count > 0)
         {
-            int temp = 0;
-            float randomValue = 0;
+            int picked = 0;
+            float totalChance = 0;
             for (int i = 0; i < zombies.Count; i++)
             {
-                randomValue += zombies[i].GetComponent<ZombieController>().bornChance;
+                totalChance += zombies[i].GetComponent<ZombieController>().bornChance;
             }
             // Weighted pick: chances 1, 3 give a total of 4, and rand below 1 picks index 0,
             // otherwise index 1.
-            float rand = Random.Range(0, randomValue);
+            float rand = Random.Range(0, totalChance);
             float top = 0;
             for (int i = 0; i < zombies.Count; i++)
             {
                 top += zombies[i].GetComponent<ZombieController>().bornChance;
                 if (rand < top)
                 {
-                    temp = i;
+                    picked = i;
                     break;
                 }
             }
@@ -140,7 +140,7 @@ public class NestController : MonoBehaviour
             // When canZombies is zero the turn only waits, so no count is spent.
             if (gController.canZombies > 0)
             {
-                var go = Instantiate(zombies[temp], spawn.position, spawn.rotation);
+                var go = Instantiate(zombies[picked], spawn.position, spawn.rotation);
                 go.GetComponent<ZombieController>().chaseForPlayer = true;
                 countOfZombies--;
                 gController.leftBornZombies--;

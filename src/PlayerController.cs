@@ -58,7 +58,7 @@ public class PlayerController : MonoBehaviour
         public float farRange;
 
         // Movement
-        float x, y, s;
+        float x, y, side;
         public int currAmo;
         public float reloadDelay;
         bool attack;
@@ -326,13 +326,13 @@ public class PlayerController : MonoBehaviour
                 // in opposite directions.
                 if (transform.TransformDirection(m).normalized.z > 0)
                 {
-                    s = Mathf.MoveTowards(s, -transform.TransformDirection(m).normalized.x, Time.unscaledDeltaTime * 2f);
+                    side = Mathf.MoveTowards(side, -transform.TransformDirection(m).normalized.x, Time.unscaledDeltaTime * 2f);
                 }
                 else
                 {
-                    s = Mathf.MoveTowards(s, transform.TransformDirection(m).normalized.x, Time.unscaledDeltaTime * 2f);
+                    side = Mathf.MoveTowards(side, transform.TransformDirection(m).normalized.x, Time.unscaledDeltaTime * 2f);
                 }
-                anim.SetFloat("Side", s);
+                anim.SetFloat("Side", side);
             }
         }
 
